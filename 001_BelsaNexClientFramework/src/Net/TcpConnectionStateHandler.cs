@@ -199,7 +199,7 @@ namespace BelsaNex.ClientFramework.Net
                 return;
             }
             var response = args.response;
-            if (response == null || response.Result != HttpResponse.ResultType.Success)
+            if (response == null || response.Result != NetworkResult.Success)
             {
                 ThrowDesync(Error.ClientUnableToConnect);
                 return;

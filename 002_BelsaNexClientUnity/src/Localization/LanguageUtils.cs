@@ -1,6 +1,5 @@
 using System;
 using System.Text;
-using BelsaNex.ClientUnity.Log;
 using UnityEngine;
 using System.Globalization;
 using BelsaNex.ClientFramework.Log;

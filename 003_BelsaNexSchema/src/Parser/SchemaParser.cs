@@ -1,3 +1,4 @@
+using BelsaNex.ClientFramework.Utils;
 using BelsaNex.Schema;
 using BelsaNex.Schema.Cache;
 using BelsaNex.Schema.Constraints;

@@ -5,7 +5,6 @@ using LitJson;
 using UnityEngine;
 using BelsaNex.ClientFramework;
 using BelsaNex.ClientFramework.Log;
-using BelsaNex.ClientFramework.Serialization;
 using BelsaNex.ClientFramework.Threading;
 using BelsaNex.ClientFramework.Threading.Messaging;
 using BelsaNex.ClientFramework.Utils;

@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using System;
 using BelsaNex.ClientUnity.Config;
-using BelsaNex.ClientUnity.Log;
 using BelsaNex.ClientUnity.Common;
 
 namespace BelsaNex.ClientUnity.Localization.Translate

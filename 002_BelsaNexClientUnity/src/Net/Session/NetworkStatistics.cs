@@ -355,7 +355,7 @@ namespace BelsaNex.ClientUnity.Net.Session
 			{
 				// The new state arrives as sender, not in the event args.
 				TcpConnectionState state = (TcpConnectionState)sender;
-				if (state == TcpConnectionState.DISCONNECTED)
+				if (state == TcpConnectionState.Disconnected)
 				{
 					disconnects++;
 					
@@ -377,8 +377,8 @@ namespace BelsaNex.ClientUnity.Net.Session
 		{
 			try
 			{
-				// Every lag event type except UNLAGGED_FOR_TIME is counted.
-				if (((CommandLagEventArgs)e).eventType != CommandLagEventType.UNLAGGED_FOR_TIME)
+				// Every lag event type except LagResolved is counted.
+				if (((CommandLagEventArgs)e).eventType != CommandLagEventType.LagResolved)
 				{
 					lagEvents++;
 					lastEventTime = GetTime ();

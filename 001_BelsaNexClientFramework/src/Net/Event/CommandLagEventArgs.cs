@@ -1,0 +1,14 @@
+using System;
+
+namespace BelsaNex.ClientFramework.Net.Event
+{
+    public class CommandLagEventArgs : EventArgs
+    {
+        public readonly CommandLagEventType eventType;
+
+        public CommandLagEventArgs(CommandLagEventType eventType)
+        {
+            this.eventType = eventType;
+        }
+    }
+}
