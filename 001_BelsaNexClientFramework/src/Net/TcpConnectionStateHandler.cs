@@ -281,6 +281,13 @@ namespace BelsaNex.ClientFramework.Net
                 networkHandler.commandHandler.SoftReset();
             }
 
+            // Subscribed before connecting: the reader starts with the connection and may pass on
+            // the version before OnConnectedEvent runs.
+            // Removing the handler before adding it keeps repeated connects from subscribing it
+            // twice. Removing a handler that is not subscribed does nothing.
+            networkHandler.tcpHandler.PacketHandler.GetPacketFilter(TcpPacketType.Json).PacketReceived -= OnVersionResponse;
+            networkHandler.tcpHandler.PacketHandler.GetPacketFilter(TcpPacketType.Json).PacketReceived += OnVersionResponse;
+
             if (serverAddress != null)
             {
                 networkHandler.tcpHandler.Connection.Connect(serverAddress, serverPort);
@@ -308,10 +315,6 @@ namespace BelsaNex.ClientFramework.Net
             }
 
             SetState(TcpConnectionState.Connected);
-            // Removing the handler before adding it keeps repeated connects from subscribing it
-            // twice. Removing a handler that is not subscribed does nothing.
-            networkHandler.tcpHandler.PacketHandler.GetPacketFilter(TcpPacketType.Json).PacketReceived -= OnVersionResponse;
-            networkHandler.tcpHandler.PacketHandler.GetPacketFilter(TcpPacketType.Json).PacketReceived += OnVersionResponse;
         }
 
         /// <summary>
