@@ -1,12 +1,13 @@
+using BelsaNex.ClientUnity.Data.Parser;
 using BelsaNex.Schema.Cache;
 using System;
 using System.Collections.Generic;
 namespace BelsaNex.Schema {
   /// <summary>
-  /// Orders documents or properties by schema complexity, ascending, or descending when reverse is
+  /// Orders documents, properties or mold offsets by schema complexity, ascending, or descending when reverse is
   /// set.
   /// </summary>
-  public class JsonSchemaComplexityComparer : IComparer<JsonPropertyKeyValue>, IComparer<JsonDocument> {
+  public class JsonSchemaComplexityComparer : IComparer<JsonPropertyKeyValue>, IComparer<JsonDocument>, IComparer<MoldOffset> {
     private readonly JsonSchema schema;
     private readonly bool reverse;
     private int[] documentComplexity;
@@ -28,6 +29,14 @@ namespace BelsaNex.Schema {
     }
 
     public int Compare(JsonPropertyKeyValue x, JsonPropertyKeyValue y) {
+      if (reverse) {
+        return GetComplexity(y.name).CompareTo(GetComplexity(x.name));
+      } else {
+        return GetComplexity(x.name).CompareTo(GetComplexity(y.name));
+      }
+    }
+
+    public int Compare(MoldOffset x, MoldOffset y) {
       if (reverse) {
         return GetComplexity(y.name).CompareTo(GetComplexity(x.name));
       } else {

@@ -4,6 +4,7 @@ using BelsaNex.ClientFramework.Log;
 using BelsaNex.ClientFramework.Net;
 using BelsaNex.ClientFramework.Net.Command;
 using BelsaNex.ClientFramework.Net.Common;
+using BelsaNex.ClientFramework.Utils;
 using BelsaNex.ClientUnity.Data;
 using BelsaNex.ClientUnity.Data.Utils;
 using LitJson;

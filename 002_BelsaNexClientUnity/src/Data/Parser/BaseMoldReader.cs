@@ -75,7 +75,7 @@ namespace BelsaNex.ClientUnity.Data.Parser {
 					if (!FindEndObject(json, valueStart + 1, out objectEnd)) {
 						break;
 					}
-				} else if (nextCharacter == tokenObjectEnd) {
+				} else if (nextCharacter == tokenArrayStart) {
 					//
 					// Assume array
 					//
@@ -89,8 +89,9 @@ namespace BelsaNex.ClientUnity.Data.Parser {
 					return true;
 				}
 
-				// A non-matching value is skipped to the first comma after its start.
-				objectEnd = json.IndexOf(',', valueStart);
+				// A non-matching value is skipped to the first comma after it, past the end of an
+				// object or array value.
+				objectEnd = json.IndexOf(',', Math.Max(valueStart, objectEnd));
 				if(objectEnd < 0) {
 					break;
 				}
@@ -115,7 +116,7 @@ namespace BelsaNex.ClientUnity.Data.Parser {
 				if (!FindEndObject(json, position + 1, out position)) {
 					return false;
 				}
-			} else if (nextCharacter == tokenObjectEnd) {
+			} else if (nextCharacter == tokenArrayStart) {
 				//
 				// Assume array
 				//

@@ -77,7 +77,7 @@ namespace BelsaNex.ClientUnity.Data.Parser
 
 			JsonSchema schema = moldManager.GetSchema();
 			if (schema != null) {
-				SchemaComplexityComparer comparer = new SchemaComplexityComparer(schema, false);
+				JsonSchemaComplexityComparer comparer = new JsonSchemaComplexityComparer(schema, false);
 				values.Sort(comparer);
 			}
 
