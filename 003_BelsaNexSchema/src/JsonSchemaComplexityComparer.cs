@@ -4,8 +4,8 @@ using System;
 using System.Collections.Generic;
 namespace BelsaNex.Schema {
   /// <summary>
-  /// Orders documents, properties or mold offsets by schema complexity, ascending, or descending when reverse is
-  /// set.
+  /// Orders documents, properties or mold offsets by schema complexity, ascending, or descending
+  /// when reverse is set.
   /// </summary>
   public class JsonSchemaComplexityComparer : IComparer<JsonPropertyKeyValue>, IComparer<JsonDocument>, IComparer<MoldOffset> {
     private readonly JsonSchema schema;

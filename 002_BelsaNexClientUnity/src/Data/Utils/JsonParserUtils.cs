@@ -81,19 +81,19 @@ namespace BelsaNex.ClientUnity.Data.Utils
 				return false;
 			}
 
-			if (type == typeof(string))
+			if (type == typeof(string) && json.IsString)
 			{
-				value = json.IsString ? (string)json : null;
-				return json.IsString;
+				value = (string)json;
+				return true;
 			}
 
-			if (type == typeof(bool))
+			if (type == typeof(bool) && json.IsBoolean)
 			{
-				value = json.IsBoolean && (bool)json;
-				return json.IsBoolean;
+				value = (bool)json;
+				return true;
 			}
 
-			if (type.IsPrimitive)
+			if (type.IsPrimitive && type != typeof(bool))
 			{
 				object number = json.IsInt ? (object)(int)json : json.IsLong ? (object)(long)json : json.IsDouble ? (object)(double)json : null;
 				if (number == null)
