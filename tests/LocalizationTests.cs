@@ -65,11 +65,6 @@ namespace BelsaNex.Tests
             context.ClearLoadRequests();
             context.UnloadLanguages();
             context.LanguageLoader = null;
-            LoopDrain();
-        }
-
-        private static void LoopDrain()
-        {
             Loop.For(20);
         }
 
