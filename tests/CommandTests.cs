@@ -5,6 +5,7 @@ using BelsaNex.ClientFramework.Net.Common;
 using BelsaNex.ClientFramework.Net.Event;
 using BelsaNex.ClientFramework.Net.Tcp.Packet;
 using BelsaNex.ClientUnity.Net;
+using BelsaNex.ClientUnity.Net.Session;
 using Xunit;
 
 namespace BelsaNex.Tests
@@ -77,6 +78,17 @@ namespace BelsaNex.Tests
             Loop.Until(() => events.Count == 2);
             Assert.Null(InFlight());
             Assert.Equal(0, network.commandHandler.GetCommandQueue().Count());
+        }
+
+        [Fact]
+        public void ReplyBeforeTheSendIsConfirmedGivesNoRoundTrip()
+        {
+            var statistics = new NetworkStatistics();
+            statistics.Attach(network);
+            Queue("build");
+            Reply("{\"success\":true,\"data\":{\"request_id\":1}}");
+            Loop.Until(() => statistics.GetSlowestResponseRequest() != null);
+            Assert.Equal(0, statistics.GetHighestResponseTime());
         }
 
         [Fact]

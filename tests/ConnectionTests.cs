@@ -7,6 +7,7 @@ using BelsaNex.ClientFramework.Net.Command;
 using BelsaNex.ClientFramework.Net.Common;
 using BelsaNex.ClientFramework.Net.Http;
 using BelsaNex.ClientFramework.Net.Http.Common;
+using BelsaNex.ClientFramework.Net.Tcp.Packet;
 using BelsaNex.ClientFramework.Utils;
 using BelsaNex.ClientUnity.Net;
 using LitJson;
@@ -183,7 +184,8 @@ namespace BelsaNex.Tests
 
                 session.server.DropConnections();
                 Loop.Until(() => session.desyncs.Count > 0);
-                Assert.Equal(Error.ReLoginRequired, session.desyncs[0]);
+                Loop.For(200);
+                Assert.Equal(new[] { Error.ReLoginRequired }, session.desyncs);
                 var logins = session.server.ReceivedLines.FindAll(line => line.StartsWith("login "));
                 Assert.Equal(logins[0], logins[1]);
             }
@@ -201,7 +203,13 @@ namespace BelsaNex.Tests
                 session.server.AnswerCalls = false;
 
                 session.network.commandHandler.QueueCommand(new NetCommand("scout", null, false));
-                Loop.Until(() => session.desyncs.Count == 1, 6000);
+                // The pongs written meanwhile, as to a server's pings, don't restamp the call's sent
+                // time.
+                Loop.Until(() =>
+                {
+                    session.network.tcpHandler.PacketWriter.Add(new TcpPacket("pong"));
+                    return session.desyncs.Count == 1;
+                }, 6000);
 
                 Assert.Equal(Error.ClientConnectionTimeout, session.desyncs[0]);
                 Assert.Equal(2, session.server.ReceivedLines.FindAll(line => line == "call 1 scout").Count);

@@ -80,8 +80,14 @@ namespace BelsaNex.Tests
                 var kicked = false;
                 session.network.ServerKickEvent += (s, e) => kicked = true;
 
-                session.Connect();
+                // One slow frame while the login goes out: its reply and the pushed packets arrive
+                // before the loop runs again.
+                session.network.connectionHandler.StartConnect();
+                Loop.Until(() => session.State == TcpConnectionState.LoginRequest);
+                System.Threading.Thread.Sleep(300);
                 Loop.Until(() => kicked && session.server.ReceivedLines.Count == 2);
+                Assert.Equal(TcpConnectionState.Ready, session.State);
+                Assert.Empty(session.desyncs);
 
                 Assert.Equal(new[] { "event a1", "notification a1", "event a2", "notification a2", "event n3", "notification n3", "event k" }, fired);
                 Assert.Equal("call 1 event/acknowledge?event_keys[]=a1&event_keys[]=a2", session.server.ReceivedLines[1]);

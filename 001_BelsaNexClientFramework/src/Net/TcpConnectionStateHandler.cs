@@ -396,9 +396,11 @@ namespace BelsaNex.ClientFramework.Net
                 return;
             }
 
+            // Packets queued with this handler before the login was answered are not login replies.
             if (state != TcpConnectionState.LoginRequest)
             {
                 NetLogger.Warning("State is not LoginRequest, is " + state + " instead.");
+                return;
             }
             // Removed at once. The RetryRequest path subscribes again through Login.
             networkHandler.tcpHandler.PacketHandler.GetPacketFilter(TcpPacketType.Json).PacketReceived -= OnLoginResponse;
@@ -411,7 +413,9 @@ namespace BelsaNex.ClientFramework.Net
             }
 
             var data = args.json;
-            var response = networkHandler.jsonResponseHandler.HandleResponse(data);
+            // TcpCommandProtocolHandler hands this reply, which has no request_id, to
+            // JsonResponseHandler, which raises the desync for a desync error.
+            var response = new JsonResponse(data);
             if (response == null)
             {
                 NetLogger.Error("Invalid login response");

@@ -174,11 +174,12 @@ namespace BelsaNex.ClientFramework.Net.Command
         }
 
         /// <summary>
-        /// Clamped so a received time earlier than the latest sent time gives 0.
+        /// 0 when no send was confirmed, and clamped so a received time earlier than the latest
+        /// sent time gives 0.
         /// </summary>
         public long GetRoundTrip()
         {
-            return Math.Max(receivedTime - sentTime, 0);
+            return sent ? Math.Max(receivedTime - sentTime, 0) : 0;
         }
 
         public long GetSentTime()

@@ -1,3 +1,4 @@
+using System;
 using LitJson;
 using BelsaNex.ClientFramework.Net.Common;
 using BelsaNex.ClientFramework.Net.Event;
@@ -35,9 +36,8 @@ namespace BelsaNex.ClientFramework.Net.Command.Protocol
 
             var packet = new TcpSendPacket(request.GetTcpCommandCall());
 
-            var packetWriter = tcpHandler.PacketWriter;
             packet.OnPacketFailedToSend += request.RequestFailed;
-            packetWriter.PacketSent += request.PacketSent;
+            packet.OnPacketSent += delegate { request.PacketSent(packet, EventArgs.Empty); };
             tcpHandler.PacketWriter.Add(packet);
 
             return true;

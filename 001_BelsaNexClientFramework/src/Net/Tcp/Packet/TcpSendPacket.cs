@@ -3,7 +3,7 @@ using System;
 namespace BelsaNex.ClientFramework.Net.Tcp.Packet {
     public class TcpSendPacket : TcpPacket {
         public event Action OnPacketFailedToSend;
-        private Action OnPacketSent;
+        public event Action OnPacketSent;
 
         public TcpSendPacket(string text) : base(text) {
 
