@@ -76,6 +76,21 @@ namespace BelsaNex.Tests
             Assert.Equal(new[] { "melee", "steel" }, ((Weapon) molds.GetMold("weapon", "sword")).tags);
         }
 
+        [Theory]
+        [InlineData(@"""_subtypes"": { ""spy"": { ""hp"": 4 } }, ""name"": ""Scout"", ""hp"": 2")]
+        [InlineData(@"""name"": ""Scout"", ""_subtypes"": { ""spy"": { ""hp"": 4 } }, ""hp"": 2")]
+        [InlineData(@"""name"": ""Scout"", ""hp"": 2, ""_subtypes"": { ""spy"": { ""hp"": 4 } }")]
+        public void BothReadersKeepTheBaseValuesAroundSubtypes(string unit)
+        {
+            foreach (var reader in new IMoldReader[] { new MoldReader(), new MoldReaderJson() })
+            {
+                var molds = Load(reader, @"{ ""unit"": { " + unit + " } }");
+                var scout = (Unit) molds.GetMold("unit", null);
+                var spy = (Unit) molds.GetMold("unit", "spy");
+                Assert.Equal(("Scout", 2, "Scout", 4), (scout.name, scout.hp, spy.name, spy.hp));
+            }
+        }
+
         [Fact]
         public void EmptyMoldsAndSubtypesAreSkippedAndUnknownTypesGiveNone()
         {

@@ -6,9 +6,9 @@ using BelsaNex.ClientUnity.Localization;
 namespace BelsaNex.ClientUnity.Common
 {
 	/// <summary>
-	/// Reads a flat JSON object of string pairs by hand, without JsonReader. It gives the same map
-	/// as LanguageFile.Parse: values that are not strings are skipped, and malformed text is logged
-	/// and ends the scan, keeping the pairs read before it.
+	/// Reads a flat JSON object of string pairs by hand, without JsonReader. Number, true, false
+	/// and null values are skipped. An array or object value, like malformed text, is logged and
+	/// ends the scan, keeping the pairs read before it.
 	/// </summary>
 	public static class LanguageFileParser
 	{

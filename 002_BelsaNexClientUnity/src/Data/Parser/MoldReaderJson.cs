@@ -110,8 +110,8 @@ namespace BelsaNex.ClientUnity.Data.Parser
 				int subtypesStart = content.IndexOf('{', subtypesProperty);
 				int subtypesEnd = -1;
 
-				if (FindEndObject(content, subtypesStart, out subtypesEnd)) {
-					string json2 = StripBaseObject(content, subtypesProperty, subtypesEnd);
+				if (FindEndObject(content, subtypesStart + 1, out subtypesEnd)) {
+					string json2 = StripBaseObject(content, subtypesProperty, subtypesEnd + 1);
 					// The base is dropped when nothing remains after stripping.
 					if (!string.IsNullOrEmpty(json2)) {
 						subtypes.Add(value.name, json2);
@@ -175,7 +175,8 @@ namespace BelsaNex.ClientUnity.Data.Parser
 
 		/// <summary>
 		/// Cuts from the "_subtypes" key up to end. Walking back over whitespace, a preceding comma
-		/// is cut too, so no separator is left dangling. Any other character stops the walk.
+		/// is cut too, so no separator is left dangling. Any other character stops the walk. With
+		/// no preceding comma, the property came first, and a following comma is cut instead.
 		/// </summary>
 		private string StripBaseObject(string moldsJson, int start, int end) {
 			//
@@ -187,6 +188,16 @@ namespace BelsaNex.ClientUnity.Data.Parser
 				char c = moldsJson[i];
 				if (c == tokenValueSeparator) {
 					baseEnd = i;
+					break;
+				}
+				if (!char.IsWhiteSpace(c)) {
+					break;
+				}
+			}
+			for (int i = end; baseEnd == start && i < moldsJson.Length; ++i) {
+				char c = moldsJson[i];
+				if (c == tokenValueSeparator) {
+					end = i + 1;
 					break;
 				}
 				if (!char.IsWhiteSpace(c)) {
