@@ -416,12 +416,6 @@ namespace BelsaNex.ClientFramework.Net
             // TcpCommandProtocolHandler hands this reply, which has no request_id, to
             // JsonResponseHandler, which raises the desync for a desync error.
             var response = new JsonResponse(data);
-            if (response == null)
-            {
-                NetLogger.Error("Invalid login response");
-                ThrowDesync(Error.FatalSyncError);
-                return; //We could not parse the json.
-            }
             if (!response.success)
             {
                 // A RetryRequest resends the login on the same socket. If the socket is gone, the
