@@ -115,6 +115,9 @@ namespace BelsaNex.Tests
             Loop.Until(() => events.Count == 1);
             Assert.Null(InFlight());
 
+            // The delay's timer hands the push to the main loop, which isn't running meanwhile.
+            System.Threading.Thread.Sleep(1500);
+            Assert.Null(InFlight());
             Loop.Until(() => InFlight() != null, 3000);
             Assert.Equal("call 2 collect?x=1", InFlight().GetTcpCommandCall());
             Assert.Empty(desyncs);

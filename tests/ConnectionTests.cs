@@ -7,6 +7,8 @@ using BelsaNex.ClientFramework.Net.Command;
 using BelsaNex.ClientFramework.Net.Common;
 using BelsaNex.ClientFramework.Net.Http;
 using BelsaNex.ClientFramework.Net.Http.Common;
+using BelsaNex.ClientFramework.Net.Event;
+using BelsaNex.ClientFramework.Net.Tcp;
 using BelsaNex.ClientFramework.Net.Tcp.Packet;
 using BelsaNex.ClientFramework.Utils;
 using BelsaNex.ClientUnity.Net;
@@ -33,6 +35,38 @@ namespace BelsaNex.Tests
                 Assert.Matches("^login login_code=[0-9a-f]{32}&new=1$", session.server.ReceivedLines[0]);
                 Assert.Empty(session.desyncs);
             }
+        }
+
+        [Fact]
+        public void ConnectTriesEachAddressAndReportsAFailedLookup()
+        {
+            using (var connection = new TcpConnection())
+            {
+                var events = new List<string>();
+                connection.ConnectedEvent += (s, e) => events.Add("connected");
+                connection.DisconnectedEvent += (s, e) => events.Add("disconnected " + ((TcpDisconnectedEventArgs) e).reason);
+                connection.Connect("unknown.invalid", 80);
+                Loop.Until(() => events.Count == 1);
+                Assert.Equal("disconnected UnableToConnect", events[0]);
+
+                // The machine's own name resolves to its loopback and interface addresses; only the
+                // second one listens.
+                var addresses = Dns.GetHostAddresses(Dns.GetHostName());
+                var listener = new TcpListener(addresses[1], 0);
+                listener.Start();
+                connection.Connect(Dns.GetHostName(), ((IPEndPoint) listener.LocalEndpoint).Port);
+                Loop.Until(() => events.Count == 2);
+                Assert.Equal("connected", events[1]);
+                listener.Stop();
+            }
+        }
+
+        [Fact]
+        public void DisposeWithoutAnHttpHandlerStillDisposesTheConnection()
+        {
+            var network = new NetworkHandler();
+            network.Dispose();
+            Assert.Throws<ObjectDisposedException>(() => network.tcpHandler.Connection.Connect("localhost", 80));
         }
 
         [Fact]

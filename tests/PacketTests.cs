@@ -103,6 +103,20 @@ namespace BelsaNex.Tests
         }
 
         [Fact]
+        public void ConnectionResetDuringAWriteFailsThePacket()
+        {
+            var failed = false;
+            var packet = new TcpSendPacket(new string('x', 64 << 20));
+            packet.OnPacketFailedToSend += () => failed = true;
+            handler.PacketWriter.Add(packet);
+            // The server reads nothing, so the write is still in flight when it resets.
+            System.Threading.Thread.Sleep(200);
+            server.LingerState = new LingerOption(true, 0);
+            server.Close();
+            Loop.Until(() => failed);
+        }
+
+        [Fact]
         public void WriterPacketsReachTheSocketAsLines()
         {
             var sent = 0;

@@ -129,7 +129,10 @@ namespace BelsaNex.ClientFramework.Net
             {
                 // Dispose managed resources.
                 commandHandler.Dispose();
-                httpHandler.Dispose();
+                if (httpHandler != null)
+                {
+                    httpHandler.Dispose();
+                }
                 tcpHandler.Dispose();
                 connectionHandler.Dispose();
             }

@@ -546,6 +546,8 @@ namespace BelsaNex.ClientFramework.Net
                 // Dispose managed resources.
                 networkHandler.tcpHandler.Connection.ConnectedEvent -= OnConnectedEvent;
                 networkHandler.tcpHandler.Connection.DisconnectedEvent -= OnDisconnectedEvent;
+                networkHandler.tcpHandler.Connection.DeauthenticateEvent -= OnDeauthenticateEvent;
+                networkHandler.tcpHandler.PacketHandler.OnPacketError -= OnTcpPacketError;
             }
             // Call the appropriate methods to clean up
             // unmanaged resources here.

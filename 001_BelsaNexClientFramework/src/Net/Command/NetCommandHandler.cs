@@ -52,8 +52,8 @@ namespace BelsaNex.ClientFramework.Net.Command
             commandQueue = new NetCommandQueue(this);
             lagModule = new NetCommandLagModule(this);
             // Ticks every pollDelayMs (1000 ms) for the life of the handler on a thread-pool
-            // thread, so OnNetworkPoll can run alongside calls made from other threads.
-            pollTimer = new System.Threading.Timer(OnNetworkPoll, null, pollDelayMs, pollDelayMs);
+            // thread, and hands OnNetworkPoll to the main loop, where the queues are used.
+            pollTimer = new System.Threading.Timer(delegate { MessageQueue.Invoke(OnNetworkPoll); }, null, pollDelayMs, pollDelayMs);
             protocolHandlers = new Dictionary<NetCommandProtocol, ICommandProtocolHandler>(new NetProtocolComparer());
             protocolHandlers.Add(NetCommandProtocol.Tcp, new TcpCommandProtocolHandler(networkHandler));
         }
@@ -222,8 +222,8 @@ namespace BelsaNex.ClientFramework.Net.Command
 
         /// <summary>
         /// The request is registered in the in-flight queue before sending so its reply can be
-        /// found by request ID. A refused send takes it back out. Returns null also when the same
-        /// command is already in flight.
+        /// found by request ID. A refused send takes it back out and puts the command back at the
+        /// front of the queue. Returns null also when the same command is already in flight.
         /// </summary>
         private NetCommandRequest Send(NetCommand command, NetCommandProtocol protocol)
         {
@@ -236,6 +236,7 @@ namespace BelsaNex.ClientFramework.Net.Command
                 if(!handler.Send(request))
                 {
                     requestQueue.Remove(request);
+                    commandQueue.Insert(command);
                 	return null;
                 }
 
@@ -322,7 +323,8 @@ namespace BelsaNex.ClientFramework.Net.Command
 
         /// <summary>
         /// Blocks pushes for pollDelayMs (1000 ms) using a one-shot timer (period -1) that is
-        /// reused, not recreated. A failure during the delay does not extend it.
+        /// reused, not recreated, and hands OnRetryCallback to the main loop. A failure during the
+        /// delay does not extend it.
         /// </summary>
         private void RetryAfterDelay()
         {
@@ -334,7 +336,7 @@ namespace BelsaNex.ClientFramework.Net.Command
             if (retryTimer != null)
                 retryTimer.Change(pollDelayMs, -1);
             else
-                retryTimer = new System.Threading.Timer(OnRetryCallback, null, pollDelayMs, -1);
+                retryTimer = new System.Threading.Timer(delegate { MessageQueue.Invoke(OnRetryCallback); }, null, pollDelayMs, -1);
         }
 
         /// <summary>
@@ -342,7 +344,7 @@ namespace BelsaNex.ClientFramework.Net.Command
         /// second timeout or a refused resend clears all queues and raises a connection-timeout
         /// desync.
         /// </summary>
-        private void OnNetworkPoll(object state)
+        private void OnNetworkPoll(object sender, System.EventArgs e)
         {
             if (!enabled || !pollEnabled)
                 return;
@@ -383,7 +385,7 @@ namespace BelsaNex.ClientFramework.Net.Command
         /// <summary>
         /// Lifts the retry delay and pushes whatever is now at the front of the queue.
         /// </summary>
-        private void OnRetryCallback(object state)
+        private void OnRetryCallback(object sender, System.EventArgs e)
         {
             delayCommands = false;
             PushNextRequests();

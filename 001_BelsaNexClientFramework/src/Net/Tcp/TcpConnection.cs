@@ -95,9 +95,17 @@ namespace BelsaNex.ClientFramework.Net.Tcp
             }
             try
             {
-                // Blocks until the attempt completes. A true result only means nothing threw here;
-                // a failed connect surfaces in EndConnect inside ConnectResponse.
-                client.BeginConnect(address, port, ConnectResponse, null).AsyncWaitHandle.WaitOne();
+                // Blocks until the attempt completes. A refused attempt closes its client, which
+                // can't connect again, and returns false, so the next address is tried.
+                var attempt = client.BeginConnect(address, port, null, null);
+                attempt.AsyncWaitHandle.WaitOne();
+                if (!client.Connected)
+                {
+                    client.Close();
+                    client = null;
+                    return false;
+                }
+                ConnectResponse(attempt);
                 return true;
             }
             catch (Exception e)
@@ -157,11 +165,12 @@ namespace BelsaNex.ClientFramework.Net.Tcp
             }
             try
             {
-                // The event fires only while a client exists, so repeated calls raise it at most
+                // A failed connect is always reported, even before any client was made. Otherwise
+                // the event fires only while a client exists, so repeated calls raise it at most
                 // once per client.
-                if (client != null)
+                if (client != null || reason == TcpDisconnectReason.UnableToConnect)
                 {
-                    client.Close();
+                    client?.Close();
                     client = null;
                     MessageQueue.Invoke(DisconnectedEvent, this, new TcpDisconnectedEventArgs(this, reason));
                 }

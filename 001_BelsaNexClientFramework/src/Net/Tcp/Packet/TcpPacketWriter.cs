@@ -69,11 +69,12 @@ namespace BelsaNex.ClientFramework.Net.Tcp.Packet {
         private bool WritePacketsAsync() {
             TcpPacket packet;
             lock (queue) {
+                // Checked under the lock before each wait, so the pulse of a Cancel is not lost.
                 while (queue.Count == 0) {
-                    Monitor.Wait(queue);
                     if (cancelToken.IsCancelRequest) {
                         return false;
                     }
+                    Monitor.Wait(queue);
                 }
 
                 packet = queue.Dequeue();
@@ -105,8 +106,18 @@ namespace BelsaNex.ClientFramework.Net.Tcp.Packet {
         }
 
         private void WriteComplete(IAsyncResult result) {
-            // Complete write
-            stream.EndWrite(result);
+            // Complete write. A connection dropped meanwhile fails the packet here.
+            try {
+                stream.EndWrite(result);
+            } catch (Exception ex) {
+                NetLogger.Warning("Socket exception: " + ex.Message);
+                TcpSendPacket failed = result.AsyncState as TcpSendPacket;
+                if (null != failed) {
+                    failed.FailedToSend();
+                }
+                OnPacketError();
+                return;
+            }
 
             TcpPacket obj = result.AsyncState as TcpPacket;
             TcpSendPacket packet = obj as TcpSendPacket;
