@@ -85,6 +85,7 @@ namespace BelsaNex.Tests
         {
             Assert.Equal("IW", WithUICulture("he-IL", () => LanguageUtils.Get2LetterISOCodeFromSystemLanguage()));
             Assert.Equal("EN", WithUICulture("", () => LanguageUtils.Get2LetterISOCodeFromSystemLanguage()));
+            Assert.Equal("ZH", WithUICulture("zh-CN", () => LanguageUtils.Get2LetterISOCodeFromSystemLanguage()));
             Assert.Equal("EN", LanguageUtils.Get2LetterISOCodeFromFull("en-GB"));
             Assert.Equal("RU", LanguageUtils.Get2LetterISOCodeFromFull("ru-RU"));
             Assert.Null(LanguageUtils.Get2LetterISOCodeFromFull("it-IT"));

@@ -183,6 +183,12 @@ namespace BelsaNex.Tests
                 loader.Finish();
                 Loop.Until(() => succeeded.Count == 1);
                 Assert.Equal("OK", LanguageContext.GetGuiLanguageEntry("ok"));
+
+                var cleared = new LanguageLoadRequest(LanguageFileType.Server, new LanguageVersionInfo("fr-FR", 3), true);
+                context.LoadLanguageFileAsync(cleared);
+                context.ClearLoadRequests();
+                Assert.Equal(LanguageFileState.Cancelled, cleared.GetState());
+                Assert.Single(loader.pending);
             }
             finally
             {

@@ -55,6 +55,12 @@ namespace BelsaNex.Tests
                 Assert.Equal("{\"version\":\"stand-in\"}", history.GetReceivedPackets()[0].packet);
                 Assert.Contains("\"request_id\":1", history.GetReceivedPackets()[2].packet);
 
+                // The reply arrives on the network thread; it joins the list on the main loop.
+                session.network.commandHandler.QueueCommand(new NetCommand("train", null, false));
+                System.Threading.Thread.Sleep(300);
+                Assert.Equal(3, history.GetReceivedPackets().Count);
+                Loop.Until(() => history.GetReceivedPackets().Count == 4);
+
                 manager.StartSession();
                 Assert.False(first.GetNetworkHistory().IsAttached());
                 Assert.Equal(2, recorder.GetNetworkSessions().Count);

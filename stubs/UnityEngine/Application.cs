@@ -13,8 +13,9 @@ namespace UnityEngine
 	{
 		/// <summary>
 		/// The language of <see cref="CultureInfo.CurrentUICulture"/>, worked out on each read from
-		/// the first word of its neutral culture's English name; Unknown for the invariant culture
-		/// or when no member matches.
+		/// the first two words of its neutral culture's English name, else the first word (so
+		/// "Chinese (Simplified)" is ChineseSimplified); Unknown for the invariant culture or when no
+		/// member matches.
 		/// </summary>
 		public static SystemLanguage systemLanguage
 		{
@@ -29,8 +30,12 @@ namespace UnityEngine
 				{
 					culture = culture.Parent;
 				}
-				string[] words = culture.EnglishName.Split(new char[] { ' ', '(' }, StringSplitOptions.RemoveEmptyEntries);
+				string[] words = culture.EnglishName.Split(new char[] { ' ', '(', ')' }, StringSplitOptions.RemoveEmptyEntries);
 				SystemLanguage language;
+				if (words.Length > 1 && Enum.TryParse(words[0] + words[1], out language))
+				{
+					return language;
+				}
 				if (words.Length > 0 && Enum.TryParse(words[0], out language))
 				{
 					return language;

@@ -95,15 +95,16 @@ namespace BelsaNex.ClientUnity.Localization
 					}
 			}
 
-			OnLanguageChanged(initLanguage);
+			OnLanguageChanged(languageFile);
 		}
 
 		public void ClearLoadRequests()
 		{
+			// Unsubscribed before cancelling, so the cancel starts no fallback load.
 			foreach (var request in languageLoadRequests)
 			{
-				request.SetState(LanguageFileState.Cancelled);
 				request.OnFileStateChanged -= OnRequestStateChanged;
+				request.SetState(LanguageFileState.Cancelled);
 			}
 
 			languageLoadRequests.Clear();

@@ -234,8 +234,8 @@ namespace BelsaNex.ClientUnity.Localization
 
 		public override int GetHashCode()
 		{
-			//we don't need a hash code
-			return base.GetHashCode();
+			// From the same fields as Equals.
+			return languageCode.GetHashCode() ^ version;
 		}
 
 		public override bool Equals(object obj)

@@ -459,8 +459,7 @@ namespace BelsaNex.ClientUnity.Localization
 		{
 			SystemLanguage lang = Application.systemLanguage;
 
-			// Kept for any language not listed below, including ChineseSimplified and
-			// ChineseTraditional.
+			// Kept for any language not listed below.
 			string code = "EN";
 
 			switch (lang)
@@ -482,7 +481,7 @@ namespace BelsaNex.ClientUnity.Localization
 				}
 				case SystemLanguage.Belarusian:
 				{
-					code = "BY";
+					code = "BE";
 					break;
 				}
 				case SystemLanguage.Bulgarian:
@@ -495,6 +494,8 @@ namespace BelsaNex.ClientUnity.Localization
 					code = "CA";
 					break;
 				}
+				case SystemLanguage.ChineseSimplified:
+				case SystemLanguage.ChineseTraditional:
 				case SystemLanguage.Chinese:
 				{
 					code = "ZH";

@@ -380,8 +380,9 @@ namespace BelsaNex.ClientUnity.Data.WorldMap {
 			if (tile3DData == null) {
 				return null;
 			}
+			// Load3DData leaves a null slot for each entry that is not an object.
 			foreach (WorldMapTile3D tile3D in tile3DData) {
-				if (tile3D.id == tileId) {
+				if (tile3D != null && tile3D.id == tileId) {
 					return tile3D;
 				}
 			}

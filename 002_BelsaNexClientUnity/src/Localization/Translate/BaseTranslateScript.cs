@@ -99,7 +99,7 @@ namespace BelsaNex.ClientUnity.Localization.Translate
 
 			TranslationEntry transJson = this.TranslateName;
 
-			return transJson == null ? cast.translateName == null : transJson.name.Equals(cast.translateName.name);
+			return transJson == null ? cast.translateName == null : cast.translateName != null && transJson.name.Equals(cast.translateName.name);
 		}
 	}
 }

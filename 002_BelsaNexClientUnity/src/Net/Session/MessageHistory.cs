@@ -79,9 +79,11 @@ namespace BelsaNex.ClientUnity.Net.Session
 		/// <param name="packet">Packet.</param>
 		public void AddPacketReceived(String packet)
 		{
-			// The entry is added on the calling thread. Only the event is deferred through
-			// MessageQueue, with the packet text as sender.
-			receivedPackets.Add (new MessageHistoryEntry(packet));
+			// Packets arrive on the network thread. The entry is made there and added through
+			// MessageQueue, on the main loop where the lists are read, before the event with the
+			// packet text as sender.
+			MessageHistoryEntry entry = new MessageHistoryEntry(packet);
+			MessageQueue.Invoke(delegate { receivedPackets.Add (entry); });
 			
 			// Signal gui is dirty...
 			MessageQueue.Invoke(OnPacketAdded, packet);

@@ -69,9 +69,8 @@ namespace BelsaNex.ClientUnity.Net.Session
 			gameManager.OnSessionInitEvent -= OnSessionInit;
 			if (currentSession != null)
 			{
-				// Detaches without Close, so the session's end time stays unset and GetDuration
-				// keeps growing.
-				currentSession.Detach ();
+				// Close detaches and sets the end time, so GetDuration stops growing.
+				currentSession.Close ();
 				currentSession = null;
 			}
 		}
