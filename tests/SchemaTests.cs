@@ -21,6 +21,7 @@ namespace BelsaNex.Tests
     ""power"": [""+int""],
     ""code"": [""?str""],
     ""short"": [""str"", 1],
+    ""rank"": [""str"", 1, 9, { ""label"": ""Private"" }, { ""label"": ""Major"" }],
     ""bare"": ""str"",
     ""loose"": [""array"", ""str""],
     ""nested"": { ""level"": [""int""] }
@@ -44,7 +45,7 @@ namespace BelsaNex.Tests
 
             Assert.Equal(new[] { "army", "unit", "weapon", "item" }, schema.GetDocuments().Select(d => d.name));
             var unit = schema.GetDocument("unit");
-            Assert.Equal(new[] { "name", "nick", "weapon", "tags", "id", "power", "code" }, unit.constraints.Select(c => c.key));
+            Assert.Equal(new[] { "name", "nick", "weapon", "tags", "id", "power", "code", "rank" }, unit.constraints.Select(c => c.key));
 
             var name = (StringConstraint) unit.GetConstraintSet("name").constraint;
             Assert.Equal((1, 20, false), (name.minLength, name.maxLength, name.allowNull));

@@ -8,11 +8,16 @@ namespace BelsaNex.Schema.Parser {
   /// </summary>
   public abstract class BaseParser : IJsonParser {
     private Stack<JsonObjectCache> objectStack;
+    /// <summary>
+    /// The key and entry that were current when each open object began.
+    /// </summary>
+    private Stack<KeyValuePair<string, JsonKeyValueCache>> parentValues;
     private JsonKeyValueCache keyValueObject;
     private string key;
 
     public BaseParser() {
       objectStack = new Stack<JsonObjectCache>();
+      parentValues = new Stack<KeyValuePair<string, JsonKeyValueCache>>();
     }
 
     public abstract void Parse(JsonObjectCache rootObject);
@@ -55,12 +60,18 @@ namespace BelsaNex.Schema.Parser {
       if (objectStack.Count > 0 && key != null) {
         objectStack.Peek().Add(new JsonKeyObjectCache(key, obj));
       }
+      parentValues.Push(new KeyValuePair<string, JsonKeyValueCache>(key, keyValueObject));
       objectStack.Push(obj);
     }
 
     private void EndObject(JsonToken token, object value) {
       if (objectStack.Count > 0) {
         JsonObjectCache obj = objectStack.Pop();
+        // The tokens after an inner object belong again to the value that holds it, as in an
+        // array of objects.
+        KeyValuePair<string, JsonKeyValueCache> parent = parentValues.Pop();
+        key = parent.Key;
+        keyValueObject = parent.Value;
         // Only the outermost object triggers Parse, since inner ones are already linked into their
         // parent.
         if (obj != null && objectStack.Count == 0) {
