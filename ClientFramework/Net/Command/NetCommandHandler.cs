@@ -409,7 +409,7 @@ namespace BelsaNex.ClientFramework.Net.Command
             var command = request.NetCommand;
 
             // Reset retry state
-            if (lastRetryCommand == null || (object) lastRetryCommand == (object) command)
+            if (lastRetryCommand == null || lastRetryCommand == command)
             {
                 retryTimeout = 0;
                 retryCount = 0;
@@ -432,7 +432,7 @@ namespace BelsaNex.ClientFramework.Net.Command
             var command = request.NetCommand;
 
             // Reset retry state
-            if (lastRetryCommand == null || (object)lastRetryCommand == (object)command)
+            if (lastRetryCommand == null || lastRetryCommand == command)
             {
                 retryTimeout = 0;
                 retryCount = 0;

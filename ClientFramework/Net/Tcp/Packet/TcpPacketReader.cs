@@ -74,7 +74,7 @@ namespace BelsaNex.ClientFramework.Net.Tcp.Packet {
                     break;
                 } catch (Exception ex) {
                     if (!disposed) {
-                        if ((ex.InnerException as SocketException) != null) {
+                        if (ex.InnerException is SocketException) {
                             NetLogger.Warning("Socket exception: " + ex.Message);
                         } else {
                             NetLogger.Exception(ex);

@@ -55,7 +55,7 @@ namespace BelsaNex.ClientFramework.Net.Tcp.Packet {
                     OnPacketError();
                     break;
                 } catch (Exception ex) {
-                    if ((ex.InnerException as SocketException) != null) {
+                    if (ex.InnerException is SocketException) {
                         NetLogger.Warning("Socket exception: " + ex.Message);
                     } else {
                         NetLogger.Exception(ex);
