@@ -479,9 +479,8 @@ namespace BelsaNex.ClientFramework.Net
                 {
                     if (retryTimer == null)
                     {
-                        // Fires once after connectionRetryDelay milliseconds. A period of -1
-                        // disables repeating.
-                        retryTimer = new Timer(RetryConnectCallback, null, connectionRetryDelay, -1);
+                        // Fires once after connectionRetryDelay milliseconds.
+                        retryTimer = new Timer(RetryConnectCallback, null, connectionRetryDelay, Timeout.Infinite);
                     }
                 }
             }

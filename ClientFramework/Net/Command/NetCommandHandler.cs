@@ -322,9 +322,9 @@ namespace BelsaNex.ClientFramework.Net.Command
         }
 
         /// <summary>
-        /// Blocks pushes for pollDelayMs (1000 ms) using a one-shot timer (period -1) that is
-        /// reused, not recreated, and hands OnRetryCallback to the main loop. A failure during the
-        /// delay does not extend it.
+        /// Blocks pushes for pollDelayMs (1000 ms) using a one-shot timer (period Timeout.Infinite)
+        /// that is reused, not recreated, and hands OnRetryCallback to the main loop. A failure
+        /// during the delay does not extend it.
         /// </summary>
         private void RetryAfterDelay()
         {
@@ -334,9 +334,9 @@ namespace BelsaNex.ClientFramework.Net.Command
             delayCommands = true;
 
             if (retryTimer != null)
-                retryTimer.Change(pollDelayMs, -1);
+                retryTimer.Change(pollDelayMs, System.Threading.Timeout.Infinite);
             else
-                retryTimer = new System.Threading.Timer(delegate { MessageQueue.Invoke(OnRetryCallback); }, null, pollDelayMs, -1);
+                retryTimer = new System.Threading.Timer(delegate { MessageQueue.Invoke(OnRetryCallback); }, null, pollDelayMs, System.Threading.Timeout.Infinite);
         }
 
         /// <summary>
