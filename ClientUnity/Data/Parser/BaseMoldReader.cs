@@ -45,7 +45,7 @@ namespace BelsaNex.ClientUnity.Data.Parser {
 			int propertyStart = json.IndexOf(tokenQuotationMark);
 
 			while (propertyStart >= 0) {
-				int propertyEnd = json.IndexOf('\"', propertyStart + 1);
+				int propertyEnd = json.IndexOf(tokenQuotationMark, propertyStart + 1);
 
 				if (propertyEnd <= propertyStart) {
 					//
@@ -59,7 +59,7 @@ namespace BelsaNex.ClientUnity.Data.Parser {
 				int valueStart = 0;
 				char nextCharacter;
 				FindNextCharacter(json, propertyEnd + 1, out valueStart, out nextCharacter);
-				if (nextCharacter != ':') {
+				if (nextCharacter != tokenValue) {
 					break;
 				}
 				FindNextCharacter(json, valueStart + 1, out valueStart, out nextCharacter);
@@ -91,11 +91,11 @@ namespace BelsaNex.ClientUnity.Data.Parser {
 
 				// A non-matching value is skipped to the first comma after it, past the end of an
 				// object or array value.
-				objectEnd = json.IndexOf(',', Math.Max(valueStart, objectEnd));
+				objectEnd = json.IndexOf(tokenValueSeparator, Math.Max(valueStart, objectEnd));
 				if(objectEnd < 0) {
 					break;
 				}
-				propertyStart = json.IndexOf('\"', objectEnd);
+				propertyStart = json.IndexOf(tokenQuotationMark, objectEnd);
 			} 
 			return false;
 		}
@@ -125,7 +125,7 @@ namespace BelsaNex.ClientUnity.Data.Parser {
 				}
 			}
 
-			position = json.IndexOf(',', position);
+			position = json.IndexOf(tokenValueSeparator, position);
 			if (position < 0) {
 				return false;
 			}

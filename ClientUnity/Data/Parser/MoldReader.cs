@@ -161,8 +161,8 @@ namespace BelsaNex.ClientUnity.Data.Parser {
 
 		private List<JsonPropertyKeyValue> GetObjectProperty(string json, int start) {
 
-			int objectStart = json.IndexOf('{', start);
-			int objectEnd = json.IndexOf('}', start);
+			int objectStart = json.IndexOf(tokenObjectStart, start);
+			int objectEnd = json.IndexOf(tokenObjectEnd, start);
 			if(objectStart < 0 || objectEnd < 0) {
 				throw new JsonException("Invalid document");
 			}

@@ -107,7 +107,7 @@ namespace BelsaNex.ClientUnity.Data.Parser
 			if (subtypesProperty == -1) {
 				subtypes.Add(value.name, content);
 			} else {
-				int subtypesStart = content.IndexOf('{', subtypesProperty);
+				int subtypesStart = content.IndexOf(tokenObjectStart, subtypesProperty);
 				int subtypesEnd = -1;
 
 				if (FindEndObject(content, subtypesStart + 1, out subtypesEnd)) {
@@ -270,8 +270,8 @@ namespace BelsaNex.ClientUnity.Data.Parser
 		/// </summary>
 		private List<MoldOffset> GetObjectPropertyExperimental(string json, int start) {
 
-			int objectStart = json.IndexOf('{', start);
-			int objectEnd = json.IndexOf('}', start);
+			int objectStart = json.IndexOf(tokenObjectStart, start);
+			int objectEnd = json.IndexOf(tokenObjectEnd, start);
 			if (objectStart < 0 || objectEnd < 0) {
 				throw new JsonException("Invalid document");
 			}
