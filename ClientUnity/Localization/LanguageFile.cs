@@ -245,15 +245,15 @@ namespace BelsaNex.ClientUnity.Localization
 				return false;
 			}
 
-			LanguageVersionInfo cast = obj as LanguageVersionInfo;
+			LanguageVersionInfo other = obj as LanguageVersionInfo;
 
-			if (cast == null)
+			if (other == null)
 			{
 				return false;
 			}
 
-			return this.languageCode.Equals(cast.languageCode)
-				&& this.version == cast.version;
+			return this.languageCode.Equals(other.languageCode)
+				&& this.version == other.version;
 		}
 	}
 }

@@ -111,10 +111,10 @@ namespace BelsaNex.ClientUnity.Data.Parser
 				int subtypesEnd = -1;
 
 				if (FindEndObject(content, subtypesStart + 1, out subtypesEnd)) {
-					string json2 = StripBaseObject(content, subtypesProperty, subtypesEnd + 1);
+					string baseJson = StripBaseObject(content, subtypesProperty, subtypesEnd + 1);
 					// The base is dropped when nothing remains after stripping.
-					if (!string.IsNullOrEmpty(json2)) {
-						subtypes.Add(value.name, json2);
+					if (!string.IsNullOrEmpty(baseJson)) {
+						subtypes.Add(value.name, baseJson);
 					}
 					string subtypesJson = content.Substring(subtypesStart, subtypesEnd - subtypesStart);
 					SplitSubtypes(subtypesJson, subtypes);

@@ -90,16 +90,16 @@ namespace BelsaNex.ClientUnity.Localization.Translate
 				return true;
 			}
 
-			TranslateScript cast = obj as TranslateScript;
+			TranslateScript other = obj as TranslateScript;
 
-			if (cast == null)
+			if (other == null)
 			{
 				return false;
 			}
 
-			TranslationEntry transJson = this.TranslateName;
+			TranslationEntry entry = this.TranslateName;
 
-			return transJson == null ? cast.translateName == null : cast.translateName != null && transJson.name.Equals(cast.translateName.name);
+			return entry == null ? other.translateName == null : other.translateName != null && entry.name.Equals(other.translateName.name);
 		}
 	}
 }
