@@ -69,7 +69,7 @@ namespace BelsaNex.ClientUnity.Net
 			else
 			{
 				// Make a copy of the received bytes
-				// This is because the response is returned to the main thread (via MessageLoop) and WWW request is disposed.
+				// This is because the response is returned to the main thread (via MessageQueue) and WWW request is disposed.
 				byte[] copy = new byte[request.bytes.Length];
 				Array.Copy(request.bytes, copy, request.bytes.Length);
 				
