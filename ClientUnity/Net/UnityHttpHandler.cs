@@ -73,8 +73,7 @@ namespace BelsaNex.ClientUnity.Net
 				byte[] copy = new byte[request.bytes.Length];
 				Array.Copy(request.bytes, copy, request.bytes.Length);
 				
-				HttpResponse response = new HttpResponse(NetworkResult.Success, copy);
-				requestData.HandleResponse(response);
+				requestData.HandleResponse(new HttpResponse(NetworkResult.Success, copy));
 			}
 			// Runs after HandleResponse on every branch, which is why the bytes are copied first.
 			request.Dispose ();

@@ -89,8 +89,7 @@ namespace BelsaNex.ClientUnity.Data.WorldMap {
 				bool blocked = tile.Get("blocked").GetBoolean();
 				double objectOffset = tile.Get("object_offset").GetDouble();
 				int[] rotations = tile.Get("rotations").GetIntArray(true);
-				WorldMapTile3D tile3D = new WorldMapTile3D(tileId, blocked, objectOffset, rotations);
-				tile3DData[i] = tile3D;
+				tile3DData[i] = new WorldMapTile3D(tileId, blocked, objectOffset, rotations);
 			}
 
 			return true;

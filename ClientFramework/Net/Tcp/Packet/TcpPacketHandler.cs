@@ -22,11 +22,9 @@ namespace BelsaNex.ClientFramework.Net.Tcp.Packet {
 
             this.packetHandlers.Add(TcpPacketType.Json, new JsonTcpPacketFilter());
 
-            PingTcpPacketFilter pingHandler = new PingTcpPacketFilter();
-            this.packetHandlers.Add(TcpPacketType.Ping, pingHandler);
+            this.packetHandlers.Add(TcpPacketType.Ping, new PingTcpPacketFilter());
 
-            TextTcpPacketFilter textHandler = new TextTcpPacketFilter();
-            this.packetHandlers.Add(TcpPacketType.Text, textHandler);
+            this.packetHandlers.Add(TcpPacketType.Text, new TextTcpPacketFilter());
 
             // Handlers
             reader.PacketReceived += this.PacketReceived;
