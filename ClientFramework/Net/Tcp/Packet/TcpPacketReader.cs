@@ -18,7 +18,7 @@ namespace BelsaNex.ClientFramework.Net.Tcp.Packet {
         private int bufferLength;
         private bool gzipResponses;
         private int preventDiscard;
-        private int invalidBufferLength;
+        private int invalidBufferCount;
 
         public TcpPacketReader() {
 
@@ -37,7 +37,7 @@ namespace BelsaNex.ClientFramework.Net.Tcp.Packet {
         }
 
         public int GetInvalidBufferCount() {
-            return invalidBufferLength;
+            return invalidBufferCount;
         }
 
         public int GetPreviouslyDiscardedBuffers() {
@@ -248,7 +248,7 @@ namespace BelsaNex.ClientFramework.Net.Tcp.Packet {
             if (buffer.Length < 4) { return 0; }
             if (buffer[0] != 0 && buffer[1] != 0) {
                 FrameworkLogger.Error("Incorrect message length: " + ((uint) (buffer[0]) << 24 | (uint) (buffer[1]) << 16 | (uint) (buffer[2]) << 8 | (uint) (buffer[3])));
-                invalidBufferLength++;
+                invalidBufferCount++;
             }
 
             return ((uint) (buffer[0]) << 24 | (uint) (buffer[1]) << 16 | (uint) (buffer[2]) << 8 | (uint) (buffer[3]));
